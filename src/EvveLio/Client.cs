@@ -15,6 +15,8 @@ using VSS;
 using System.ComponentModel;
 using System.Net;
 using Amazon.S3.Model;
+using Amazon.S3;
+using MellaTix.Utilities;
 using System.Threading;
 
 namespace EvveLio
@@ -640,7 +642,7 @@ namespace EvveLio
             string createdDeltaPath = "";
             // The delta is created from the old signature and the current file contents.
             // createdDeltaPath receives the path of the delta file.
-            GenerateDeltaResult generateDeltaResult = RDiffHelper.generateDelta(oldSignature, filePath, out createdDeltaPath, fileAccessor);
+            GenerateDeltaResult generateDeltaResult = RDiffPipe.generateDelta(oldSignature, filePath, out createdDeltaPath, fileAccessor);
 
             // An empty output path is how a failed delta generation shows here.
             if (string.IsNullOrEmpty(createdDeltaPath))

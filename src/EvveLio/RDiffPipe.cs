@@ -5,6 +5,7 @@ using System.Net;
 using System.Security.Cryptography;
 using Duplicati.Library.SharpRSync;
 using Duplicati.Library.SharpRSync.Streaming;
+using VSS;
 
 namespace EvveLio
 {
@@ -120,6 +121,16 @@ namespace EvveLio
         {
             return generateDelta(new FileStream(signatureFile, FileMode.Open, FileAccess.Read),
                 new FileStream(file, FileMode.Open, FileAccess.Read), outToFile);
+        }
+
+        /// <summary>
+        /// Reads the file through the accessor and writes the delta to a new temporary file, whose
+        /// path goes to deltaPath.
+        /// </summary>
+        public static GenerateDeltaResult generateDelta(byte[] oldSignature, string filePath, out string deltaPath, IFileAccessor fileAccessor)
+        {
+            deltaPath = Path.GetTempFileName();
+            return generateDelta(new MemoryStream(oldSignature), fileAccessor.getFileStream(filePath), deltaPath);
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace VSS
 	/// This is a starting point for using VSS (Volume Shadow Copy)
 	/// It allows us to get a file path even if its being accessed by another process
 	/// </summary>
-	public class VSSFileAccessor
+	public class VSSFileAccessor : IFileAccessor
 	{
 		/// <summary>
 		/// Shared by every static entry point and created lazily on first use. Until startVss
@@ -48,6 +48,8 @@ namespace VSS
 
 			return _myVSS.getFileStream(filePath);
 		}
+
+		Stream IFileAccessor.getFileStream(string filePath) { return getFileStream(filePath); }
 
 		public static string getFilePath(string filePath)
 		{
@@ -288,7 +290,7 @@ namespace VSS
 			}
 
 			string virtualFilePath = getVirtualFilePath (filePath);
-			return Alphaleonis.Win32.Filesystem.File.Open(virtualFilePath, Alphaleonis.Win32.Filesystem.FileMode.Open, Alphaleonis.Win32.Filesystem.FileAccess.Read, Alphaleonis.Win32.Filesystem.FileShare.ReadWrite);
+			return Alphaleonis.Win32.Filesystem.File.Open(virtualFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
 		}
 

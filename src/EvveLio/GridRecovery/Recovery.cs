@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net;
 using EvveLio;
-using EvveLio.Async;
 using MellaTix.Utilities;
 using Newtonsoft.Json;
 
@@ -14,7 +13,7 @@ namespace EvveLio.GridRecovery
     /// </summary>
     public class Recovery
     {
-        const string CONFIG_URL = "http://grid-config.example/gridbackoff.json";
+        public static string CONFIG_URL = "http://grid-config.example/gridbackoff.json";
         private static Recovery _instance;
         public static Recovery Instance
         {

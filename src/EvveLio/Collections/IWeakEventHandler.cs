@@ -1,0 +1,7 @@
+namespace EvveLio.Collections
+{
+    public interface IWeakEventHandler
+    {
+        void RemoveHandler();
+    }
+}

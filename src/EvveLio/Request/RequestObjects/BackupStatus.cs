@@ -1,0 +1,10 @@
+namespace EvveLio.Request.RequestObjects
+{
+    public enum BackupStatus
+    {
+        started,
+        running,
+        completed,
+        failed
+    }
+}

@@ -1,0 +1,8 @@
+namespace EvveLio.Request.RequestObjects
+{
+    public enum BackupType
+    {
+        full,
+        incremental
+    }
+}

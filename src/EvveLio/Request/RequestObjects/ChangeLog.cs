@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace EvveLio.Request.RequestObjects
+{
+    public class ChangeLog : List<ChangeLogItem>
+    {
+    }
+}

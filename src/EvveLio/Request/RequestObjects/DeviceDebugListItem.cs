@@ -1,0 +1,8 @@
+namespace EvveLio.Request.RequestObjects
+{
+    public class DeviceDebugListItem
+    {
+        public string key { get; set; }
+        public string value { get; set; }
+    }
+}

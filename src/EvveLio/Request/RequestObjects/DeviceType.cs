@@ -1,0 +1,9 @@
+namespace EvveLio.Request.RequestObjects
+{
+    public enum DeviceType
+    {
+        desktop,
+        laptop,
+        server
+    }
+}

@@ -1,0 +1,9 @@
+namespace ApiStandIn
+{
+    public partial class ApiServer
+    {
+        void addBlobRoutes()
+        {
+        }
+    }
+}
