@@ -18,7 +18,7 @@ namespace ApiStandIn
 {
     public partial class ApiServer : IDisposable
     {
-        public class User
+        public partial class User
         {
             public long id;
             public string name;
@@ -29,7 +29,7 @@ namespace ApiStandIn
         }
 
         // one folder or file of a user's resource tree
-        public class Node
+        public partial class Node
         {
             public string id;
             public User user;
@@ -44,7 +44,7 @@ namespace ApiStandIn
             public double microtime;
         }
 
-        public class DeviceState
+        public partial class DeviceState
         {
             public string id;
             public User user;
@@ -96,6 +96,7 @@ namespace ApiStandIn
             this.port = port == 0 ? freePort() : port;
             routes["auth/token"] = signIn;
             routes["account/details"] = c => new AccountDetailsResponse { user_id = c.user.id, username = c.user.name };
+            routes["grid/ping"] = c => new GridPingResponse { server_time = microtime() };
             routes["resource/roots"] = c => new RootResourcesResponse { device_root = deviceRoot(c.device), sync_root = syncRoot(c.user) };
             addAccountRoutes();
             addTreeRoutes();
