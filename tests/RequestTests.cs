@@ -28,6 +28,7 @@ namespace EvveLio.Tests
             var spare = new ApiServer();
             try
             {
+                RequestConfig.Protocol = "http";
                 RequestConfig.Host = spare.host;
                 Assert.Throws<WebException>(() => new GridPingRequest().execute("", "secret", 0));
                 var retried = Task.Run(() => new AuthRequest("retry-user", "app secret", "app", "", "retry-device", 1) { infiniteRetryOnWebException = true }.execute("", "secret", 0));

@@ -1167,9 +1167,8 @@ namespace EvveLio
         public ChangeLog getSyncFolderChangeLogSnapshot()
         {
             ChangeLog cl = new ChangeLog();
-            // Root files are listed using the field directly, so no lazy root lookup happens here.
-            // The folder walk below uses the property, which can fetch the root.
-            List<FileDetail> files= getFileList(_rootResourceId);
+            // Root files are listed through the property, which fetches the root when not yet known.
+            List<FileDetail> files= getFileList(rootResourceId);
             foreach (FileDetail f in files)
             {
                 cl.Add(f.convertToChangeLogItem());

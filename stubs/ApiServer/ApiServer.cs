@@ -106,7 +106,10 @@ namespace ApiStandIn
 
         public static void Main(string[] args)
         {
+            // ApiServer.exe PORT [PERCENT [REFRESH_MINUTES]]: the port and the grid back-off setting
             var server = new ApiServer(args.Length > 0 ? int.Parse(args[0]) : 8080);
+            if (args.Length > 1) server.gridTrafficPercent = int.Parse(args[1]);
+            if (args.Length > 2) server.gridRefreshInterval = int.Parse(args[2]);
             server.start();
             Console.WriteLine("web API stand-in listening on " + server.baseUrl);
             Thread.Sleep(Timeout.Infinite);
