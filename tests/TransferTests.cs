@@ -229,6 +229,15 @@ namespace EvveLio.Tests
                 Assert.All(progressSenders, s => Assert.Same(c, s));
             }
             Assert.Equal(text(13), File.ReadAllText(to));
+
+            // a large download cancelled at once completes as cancelled
+            Local big = local(new string('z', 20000000));
+            string bigId = upload(c, big).resource_id;
+            done.Reset();
+            Assert.True(c.downloadResourceAsync(bigId, to, "big", false));
+            c.tryCancelAsyncDownload();
+            Assert.True(done.Wait(10000));
+            Assert.True(completed.Cancelled);
         }
 
         [Fact]
