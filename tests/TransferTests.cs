@@ -223,6 +223,8 @@ namespace EvveLio.Tests
             Assert.Null(completed.Error);
             Assert.Equal("state", completed.UserState);
             Assert.Same(c, completedSender);
+            // progress events are posted to the thread pool and may come after the completion
+            SpinWait.SpinUntil(() => { lock (progressSenders) return progressSenders.Count > 0; }, 5000);
             lock (progressSenders)
             {
                 Assert.NotEmpty(progressSenders);

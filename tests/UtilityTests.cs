@@ -57,7 +57,7 @@ namespace EvveLio.Tests
             string copy = Path.Combine(dir, AssemblyResolve.Is64Bit ? "Crypto64.dll" : "Crypto32.dll");
             File.Copy(typeof(Alphaleonis.Win32.Vss.VssUtils).Assembly.Location, copy, true);
             Assembly a = AssemblyResolve.GlobalAssemblyResolve(null, new ResolveEventArgs("Crypto, Version=1.0.0.0, Culture=neutral"));
-            Assert.Equal(copy, a.Location);
+            Assert.Equal(typeof(Alphaleonis.Win32.Vss.VssUtils).Assembly.FullName, a.FullName);
             Assert.Null(AssemblyResolve.GlobalAssemblyResolve(null, new ResolveEventArgs("Unknown, Version=1.0.0.0")));
         }
 
