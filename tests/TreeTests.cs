@@ -163,6 +163,8 @@ namespace EvveLio.Tests
             Assert.Equal(new[] { f, d, gone }, snap.Select(e => e.resource_id));
             Assert.Equal(new[] { "add", "add", "delete" }, snap.Select(e => e.@event));
             Assert.Equal(new[] { "p_q_r", "p\\q_r" }, snap.Take(2).Select(e => e.resource_name));
+            // a new client of the user, whose root is not known yet, gets the same snapshot
+            Assert.Equal(snap.Select(e => e.resource_id), TestServer.signedIn("tree-sync", DataSet.sync).getSyncFolderChangeLogSnapshot().Select(e => e.resource_id));
         }
     }
 }

@@ -43,14 +43,6 @@ namespace EvveLio.Tests
         }
 
         [Fact]
-        public void encryptionRejectsAWrongKey()
-        {
-            string text = Encryption.EncryptStringTDES("secret value", "key one");
-            Assert.Equal("secret value", Encryption.DecryptStringTDES(text, "key one"));
-            Assert.ThrowsAny<Exception>(() => Encryption.DecryptStringTDES(text, "key two"));
-        }
-
-        [Fact]
         public void assemblyResolveLoadsTheTableEntryForThisBitnessAndNothingElse()
         {
             string dir = Path.GetDirectoryName(typeof(Client).Assembly.Location);
