@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using EvveLio.GridRecovery;
 using EvveLio.Request;
 using EvveLio.Request.RequestObjects;
@@ -15,18 +14,6 @@ namespace EvveLio.Tests
 {
     public class AccountTests
     {
-        // uploads new random bytes as a file under the folder
-        static void upload(Client c, string parent, int size)
-        {
-            var data = new byte[size];
-            new Random().NextBytes(data);
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin"), md5;
-            File.WriteAllBytes(path, data);
-            using (var h = MD5.Create()) md5 = BitConverter.ToString(h.ComputeHash(data)).Replace("-", "").ToLowerInvariant();
-            Assert.Equal(200, c.uploadFile(path, parent, md5, md5, size).error.code);
-            File.Delete(path);
-        }
-
         // a request class run with the client's credentials
         static T run<T>(Client c, RequestParams<T> r)
         {
@@ -70,8 +57,8 @@ namespace EvveLio.Tests
         {
             var c = TestServer.signedIn("usage user");
             var s = TestServer.signedIn("usage user", DataSet.sync);
-            upload(c, c.rootResourceId, 100);
-            upload(s, s.rootResourceId, 50);
+            TestServer.upload(c, c.rootResourceId, "f.bin", new byte[100]);
+            TestServer.upload(s, s.rootResourceId, "f.bin", new byte[50]);
             var usage = c.getAccountUsage();
             Assert.Equal(150, usage.bytes);
             Assert.Equal(2, usage.file_count);
@@ -83,9 +70,9 @@ namespace EvveLio.Tests
         public void deviceUsageSettingsDevicesAndLicence()
         {
             var c = TestServer.signedIn("device user");
-            upload(c, c.rootResourceId, 70);
+            TestServer.upload(c, c.rootResourceId, "f.bin", new byte[70]);
             var s = TestServer.signedIn("device user", DataSet.sync);
-            upload(s, s.rootResourceId, 30);
+            TestServer.upload(s, s.rootResourceId, "f.bin", new byte[30]);
             var usage = c.getDeviceUsage();
             Assert.Equal(70, usage.bytes);
             Assert.Equal(1, usage.file_count);

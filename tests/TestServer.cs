@@ -1,7 +1,9 @@
+using System;
 using System.IO;
 using ApiStandIn;
 using EvveLio.Request;
 using EvveLio.Request.RequestObjects;
+using EvveLio.Utilities;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -37,6 +39,17 @@ namespace EvveLio.Tests
             c.getAuthToken("app secret", 1);
             c.userId = c.getAccountDetails().user_id;
             return c;
+        }
+
+        // the bytes uploaded as a file of that name under the folder, as a caller does; its id
+        public static string upload(Client c, string parent, string name, byte[] data)
+        {
+            string path = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, name);
+            File.WriteAllBytes(path, data);
+            string md5 = FileManager.getMD5FromByteArray(data);
+            FileStoreResponseItem stored = c.uploadFile(path, parent, md5, md5, data.Length);
+            Assert.Equal(200, stored.error.code);
+            return stored.resource_id;
         }
     }
 }

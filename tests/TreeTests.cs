@@ -24,9 +24,7 @@ namespace EvveLio.Tests
 
         static string file(Client c, string parent, string name)
         {
-            string path = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tree", c.username)).FullName, name);
-            File.WriteAllText(path, "abc");
-            return c.uploadFile(path, parent, "s1", abc, 3).resource_id;
+            return TestServer.upload(c, parent, name, new byte[] { 97, 98, 99 });
         }
 
         static List<string> ids(params string[] a) { return a.ToList(); }
@@ -97,7 +95,7 @@ namespace EvveLio.Tests
             Assert.Equal(new[] { "d", "device-tree-details" }, names(fd));
             Assert.Equal(new object[] { root, ResourceStatus.active }, new object[] { fd[0].parent, c.getFolderDetail(d).state });
             var file1 = c.getFileDetail(f);
-            Assert.Equal(new object[] { "f.bin", d, abc, "s1", 3L }, new object[] { file1.name, file1.parent, file1.checksum, file1.sighash, file1.size });
+            Assert.Equal(new object[] { "f.bin", d, abc, abc, 3L }, new object[] { file1.name, file1.parent, file1.checksum, file1.sighash, file1.size });
             Assert.Equal(404, Assert.Throws<ApiException>(() => c.getFileDetail(d)).code);
         }
 

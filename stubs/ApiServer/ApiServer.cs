@@ -177,11 +177,12 @@ namespace ApiStandIn
             return u.syncRoot;
         }
 
-        // every add, rename, change and delete in the sync dataset becomes a change event
+        // stamps the node's change; every add, rename, change and delete in the sync dataset also
+        // becomes a change event
         internal void recordChange(Node n, string evt)
         {
-            if (n.dataset != DataSet.sync) return;
             n.microtime = microtime();
+            if (n.dataset != DataSet.sync) return;
             n.user.changes.Add(new ChangeLogItem { resource_id = n.id, resource_type = n.folder ? ResourceType.folder : ResourceType.file, resource_name = n.name, parent = n.parent, microtime = n.microtime, @event = evt });
         }
 

@@ -258,15 +258,15 @@ namespace ApiStandIn
             try
             {
                 work();
-                return new Error { code = 200, message = "" };
+                return err(200, "");
             }
             catch (ApiException e)
             {
-                return new Error { code = e.code, message = e.Message };
+                return err(e.code, e.Message);
             }
             catch (Exception e)
             {
-                return new Error { code = 400, message = e.Message };
+                return err(400, e.Message);
             }
         }
     }

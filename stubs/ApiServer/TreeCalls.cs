@@ -105,7 +105,7 @@ namespace ApiStandIn
                         if (e.code == 200)
                         {
                             n.parent = dest.id;
-                            change(n, "rename"); // its place changed: the event carries the new parent
+                            recordChange(n, "rename"); // its place changed: the event carries the new parent
                         }
                         return new ResourceMoveResponseItem { resource_id = id, result = e.code == 200 ? OperationResult.success : OperationResult.fail, error = e };
                     }).ToList()
@@ -173,12 +173,6 @@ namespace ApiStandIn
             return false;
         }
 
-        void change(Node n, string evt)
-        {
-            n.microtime = microtime();
-            recordChange(n, evt);
-        }
-
         static FolderDetail folderDetail(Node n)
         {
             return new FolderDetail { resource_id = n.id, folder_name = n.name, parent = n.parent, state = n.state, microtime = n.microtime };
@@ -197,7 +191,7 @@ namespace ApiStandIn
                 var n = find(c, id, folder);
                 if (n == null) return item(id, null, err(404, "unknown resource " + id));
                 n.name = name;
-                change(n, "rename");
+                recordChange(n, "rename");
                 return item(id, name, err(200, ""));
             }).ToList();
         }
