@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
 using EvveLio;
 using EvveLio.Collections;
 using EvveLio.Utilities;
@@ -22,8 +24,14 @@ namespace EvveLio.Tests
         [Fact]
         public void tokenSecretIsKeptEncryptedReusedMigratedAndReplaced()
         {
+            // several clients reading at once from a clean Config folder all get one secret
             if (Directory.Exists(configDir)) Directory.Delete(configDir, true);
-            string secret = newClient().tokenSecret;
+            var secrets = new string[8];
+            var readers = Enumerable.Range(0, 8).Select(i => new Thread(() => secrets[i] = newClient().tokenSecret)).ToList();
+            readers.ForEach(t => t.Start());
+            readers.ForEach(t => t.Join());
+            string secret = secrets[0];
+            Assert.All(secrets, s => Assert.Equal(secret, s));
             Assert.Equal(32, secret.Length);
             Assert.Equal(secret, Encryption.DecryptStringTDES(File.ReadAllText(ts2), "TOKEN_ENCRYPTION_KEY"));
             Assert.DoesNotContain(secret, File.ReadAllText(ts2));

@@ -25,11 +25,11 @@ namespace EvveLio
     {
         public string accessToken { get; set; }
         /// <summary>
-        /// Named event, created signalled and manual-reset. Because it has a name, other processes
-        /// on the machine that open the same name share it. It gates the token secret getter and is
-        /// set again in the getter's finally block.
+        /// Named event, created signalled and auto-reset. Because it has a name, other processes
+        /// on the machine that open the same name share it. It lets one reader at a time into the
+        /// token secret getter and is set again in the getter's finally block.
         /// </summary>
-        static EventWaitHandle _tokenWaitHandle = new EventWaitHandle(true, EventResetMode.ManualReset, "evvelio.tokensecretgen.waithandle");
+        static EventWaitHandle _tokenWaitHandle = new EventWaitHandle(true, EventResetMode.AutoReset, "evvelio.tokensecretgen.waithandle");
         private const string EncryptionKey = "TOKEN_ENCRYPTION_KEY";
         string _tokenSecret = null; //holds the token due to the massive amount of time it was taking to read from the file every time.
         public string tokenSecret

@@ -102,7 +102,8 @@ namespace EvveLio.GridRecovery
             if (sleepInMs < 1) return;
 
             LoggerM.logMessage(String.Format("GRID DOWN FOR THIS USER - Sleeping for {0}ms until next refresh interval", sleepInMs), LoggerM.LogFile.GRID_RECOVERY);
-            Sleeper.Sleep(sleepInMs);
+            // One millisecond past the cut-off fraction, so the setting has expired on waking.
+            Sleeper.Sleep(sleepInMs + 1);
 
             getGridConfig();
             return;
