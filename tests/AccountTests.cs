@@ -23,6 +23,9 @@ namespace EvveLio.Tests
         [Fact]
         public void signInKeepsTheTokenAndNeedsAUserName()
         {
+            // the token and its signature go over https unless a protocol is given
+            new Client("", "app", Path.GetTempPath(), DataSet.backup, false);
+            Assert.Equal("https", RequestConfig.Protocol);
             var c = new Client("", "app", Path.GetTempPath(), DataSet.backup, false, "", "http");
             RequestConfig.Host = TestServer.server.host;
             c.deviceId = "device-sign in user";
@@ -156,11 +159,11 @@ namespace EvveLio.Tests
             server.gridTrafficPercent = 30;
             server.gridRefreshInterval = 0;
             r.refreshConfig();
-            Assert.True(r.isUserAllowedToUseGrid(1230));
-            Assert.False(r.isUserAllowedToUseGrid(1231));
+            Assert.True(r.isUserAllowedToUseGrid(1229));
+            Assert.False(r.isUserAllowedToUseGrid(1230));
             // expired below 100: fetched again
             server.gridTrafficPercent = 31;
-            Assert.True(r.isUserAllowedToUseGrid(1231));
+            Assert.True(r.isUserAllowedToUseGrid(1230));
             // expired at 100: kept, and sleepUntilRefresh returns at once as its time has passed
             server.gridTrafficPercent = 100;
             Assert.True(r.isUserAllowedToUseGrid(1299));

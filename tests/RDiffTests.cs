@@ -68,6 +68,14 @@ namespace EvveLio.Tests
             {
                 Assert.Equal(5, s.ReadByte());
             }
+            // a snapshot that covers none of the file's roots: the live file too
+            var vss = new MyVSS();
+            vss.startVss(new System.Collections.Generic.List<string> { "Z:\\" });
+            vss.okToCopy = true;
+            using (Stream s = vss.getFileStream(path))
+            {
+                Assert.Equal(5, s.ReadByte());
+            }
         }
     }
 }

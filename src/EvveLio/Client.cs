@@ -254,10 +254,10 @@ namespace EvveLio
 
         /// <summary>
         /// The chained constructor runs first and sets the dataset to backup and builds a file
-        /// accessor for it. This body then replaces both with the given dataset. This overload
-        /// defaults to "http", while the overload it chains to defaults to "https".
+        /// accessor for it. This body then replaces both with the given dataset. Like the overload
+        /// it chains to, it defaults to "https".
         /// </summary>
-        public Client(string clientToken, string appNameKey, string workingDirectory, EvveLio.Request.RequestObjects.DataSet dataset, bool useRRS, string rootResourceId = "", string protocol = "http"):this(clientToken,appNameKey,workingDirectory,useRRS,protocol)
+        public Client(string clientToken, string appNameKey, string workingDirectory, EvveLio.Request.RequestObjects.DataSet dataset, bool useRRS, string rootResourceId = "", string protocol = "https"):this(clientToken,appNameKey,workingDirectory,useRRS,protocol)
         {
             _rootResourceId = rootResourceId;
             _dataset = dataset;
@@ -280,7 +280,7 @@ namespace EvveLio
         /// AppKey and Protocol are written to static RequestConfig. They therefore apply
         /// process-wide, and the last constructed Client decides them for every instance.
         /// </summary>
-        public Client(string workingDirectory, S3StorageClass storageClass, string appNameKey, string protocol="http")
+        public Client(string workingDirectory, S3StorageClass storageClass, string appNameKey, string protocol="https")
         {
             _storageClass = storageClass;
             this.appNameKey = appNameKey;
@@ -661,14 +661,20 @@ namespace EvveLio
             FileDataCheckResponseItem fileItem = this.fileDataCheck(deltaKeyList).check_results[0];
             
             GoogleSignedUpload deltaSignedUpload = fileItem.signed;
-            using (Stream input = File.OpenRead(createdDeltaPath))
+            // As in uploadFileVersion: a delta the server already holds is not uploaded again.
+            string bucket = "unknown";
+            if (fileItem.found == false)
             {
-                GoogleUploader.upload(input, deltaSignedUpload, input.Length, generateDeltaResult.deltaHash,null,null);//path as default
+                using (Stream input = File.OpenRead(createdDeltaPath))
+                {
+                    GoogleUploader.upload(input, deltaSignedUpload, input.Length, generateDeltaResult.deltaHash,null,null);//path as default
+                }
+                bucket = deltaSignedUpload.bucket;
             }
             // The item carries both sets of hashes. storedChecksum and oldSigHash name the base
             // the delta applies to, while checksum, sigHash and fileSize describe the result after
             // patching.
-            FileStoreVersionRequestItem vr = new FileStoreVersionRequestItem("a0",resourceId,true,generateDeltaResult.deltaHash,generateDeltaResult.deltaSighash,storedChecksum,oldSigHash,fileSize,checksum,sigHash,"",deltaSignedUpload.bucket);
+            FileStoreVersionRequestItem vr = new FileStoreVersionRequestItem("a0",resourceId,true,generateDeltaResult.deltaHash,generateDeltaResult.deltaSighash,storedChecksum,oldSigHash,fileSize,checksum,sigHash,"",bucket);
             FileStoreVersionRequest indexFile = new FileStoreVersionRequest(new List<FileStoreVersionRequestItem>() { vr }, dataset);
             FileStoreVersionResponseItem result= indexFile.execute(accessToken, tokenSecret, userId).result.files[0];
             return result;

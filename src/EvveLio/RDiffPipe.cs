@@ -119,8 +119,11 @@ namespace EvveLio
 
         public static GenerateDeltaResult generateDelta(string signatureFile, string file, string outToFile = "")
         {
-            return generateDelta(new FileStream(signatureFile, FileMode.Open, FileAccess.Read),
-                new FileStream(file, FileMode.Open, FileAccess.Read), outToFile);
+            // The using closes the signature file when the target file cannot be opened.
+            using (var signatureStream = new FileStream(signatureFile, FileMode.Open, FileAccess.Read))
+            {
+                return generateDelta(signatureStream, new FileStream(file, FileMode.Open, FileAccess.Read), outToFile);
+            }
         }
 
         /// <summary>
@@ -202,17 +205,22 @@ namespace EvveLio
         public static PatchFileResult patchFile(string baseFile, string deltaFile, string outToFile = "",
              bool createSig = false, string sigOutToFile = "")
         {
-            return patchFile(new FileStream(baseFile, FileMode.Open, FileAccess.Read),
-                new FileStream(deltaFile, FileMode.Open, FileAccess.Read),
-                null, outToFile, true, createSig, sigOutToFile);
+            // The using closes the base file when the delta file cannot be opened.
+            using (var baseStream = new FileStream(baseFile, FileMode.Open, FileAccess.Read))
+            {
+                return patchFile(baseStream, new FileStream(deltaFile, FileMode.Open, FileAccess.Read),
+                    null, outToFile, true, createSig, sigOutToFile);
+            }
         }
 
         public static PatchFileResult patchFile(string baseFile, string deltaFile, StreamFlowInverter readableOutputStream, string outToFile = "",
      bool createSig = false, string sigOutToFile = "")
         {
-            return patchFile(new FileStream(baseFile, FileMode.Open, FileAccess.Read),
-                new FileStream(deltaFile, FileMode.Open, FileAccess.Read),
-                readableOutputStream, outToFile, true, createSig, sigOutToFile);
+            using (var baseStream = new FileStream(baseFile, FileMode.Open, FileAccess.Read))
+            {
+                return patchFile(baseStream, new FileStream(deltaFile, FileMode.Open, FileAccess.Read),
+                    readableOutputStream, outToFile, true, createSig, sigOutToFile);
+            }
         }
 
         /// <summary>

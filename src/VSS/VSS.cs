@@ -118,22 +118,27 @@ namespace VSS
                     // Only one set is ever created here, so deleting it by its set id removes all
                     // of its snapshots.
                     vssComps.DeleteSnapshotSet(snapshotSetGuid, true);
-                    vssComps.Dispose();
-                    rootDrives.Clear();
                 }
                 catch (Exception e)
                 {
                     EvveLio.Utilities.LoggerC.logException(EvveLio.Utilities.LogCFile.BACKUP, e);
                 }
+                finally
+                {
+                    // Released and forgotten even when the delete fails.
+                    vssComps.Dispose();
+                    rootDrives.Clear();
+                }
             }
         }
         private bool canUseVSS()
         {
+            ServiceController sc = null;
             try
             {
                 //The volume shadow copy service is called VSS which is a service we can check the status of.
                 //Status 4 = running.
-                ServiceController sc = new ServiceController("VSS");
+                sc = new ServiceController("VSS");
                 if (sc.Status == ServiceControllerStatus.Running)
                 {
                     return true;
@@ -150,6 +155,13 @@ namespace VSS
                 EvveLio.Utilities.LoggerC.logException(EvveLio.Utilities.LogCFile.BACKUP, e);
                 okToCopy = false;
                 return false;
+            }
+            finally
+            {
+                if (sc != null)
+                {
+                    sc.Dispose();
+                }
             }
         }
         public FileStream getFileStream(string filePath)
@@ -209,9 +221,8 @@ namespace VSS
             {
                 foreach (VolumeInformationHolder holder in rootDrives)
                 {
-                    // Prefix match is case-sensitive, so a path whose drive letter differs in case
-                    // from the registered volume isn't mapped.
-                    if (filePath.StartsWith(holder.volume))
+                    // Prefix match ignores case, as Windows paths do, so "c:\" maps under "C:\".
+                    if (filePath.StartsWith(holder.volume, StringComparison.OrdinalIgnoreCase))
                     {
                         // Drops the trailing backslash so the rest keeps its leading one. For
                         // example volume "C:\" has length 2, so "C:\a\b.txt" becomes the device

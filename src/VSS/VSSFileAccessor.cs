@@ -30,7 +30,7 @@ namespace VSS
 			get
 			{
 				if (_myVSS == null) {
-					_myVSS = new MyVSS ();
+					Interlocked.CompareExchange (ref _myVSS, new MyVSS (), null);
 				}
 				return _myVSS;
 			}
@@ -44,7 +44,7 @@ namespace VSS
 		public static Stream getFileStream(string filePath)
 		{
 			if(_myVSS == null)
-				_myVSS = new MyVSS ();
+				Interlocked.CompareExchange (ref _myVSS, new MyVSS (), null);
 
 			return _myVSS.getFileStream(filePath);
 		}
@@ -54,7 +54,7 @@ namespace VSS
 		public static string getFilePath(string filePath)
 		{
 			if(_myVSS == null)
-				_myVSS = new MyVSS ();
+				Interlocked.CompareExchange (ref _myVSS, new MyVSS (), null);
 
 			return _myVSS.getFilePath (filePath);
 		}
@@ -79,8 +79,12 @@ namespace VSS
 				startVssThread.IsBackground = true;
 				startVssThread.Name = "startVSnapshotThread";
 				startVssThread.Priority = ThreadPriority.BelowNormal;
+				// Reset here, not only on the new thread, so a stopSnapshot called right after this
+				// returns waits for the start.
+				startingDone.Reset ();
 				startVssThread.Start (rootDirsToInclude);
 			} catch (Exception e) {
+				startingDone.Set ();
 			}
 		}
 
@@ -171,6 +175,8 @@ namespace VSS
 		// Start VSS
 		public void startVss(List<string> rootDirs)
 		{
+			// Releases what an earlier start that failed part way left behind.
+			stopVss ();
 			// Replaced first, so if VSS is unavailable the map is empty and getVirtualFilePath
 			// returns "".
 			rootDrives = new List<VolumeInformationHolder> ();
@@ -242,12 +248,14 @@ namespace VSS
 
 			if (vssComps != null) {
 				try{
-					// Deletion is forced. Any failure is ignored, and in that case rootDrives may
-					// keep its entries.
+					// Deletion is forced. Any failure is ignored; the components are disposed and
+					// rootDrives cleared either way.
 					vssComps.DeleteSnapshotSet (snapshotSetGuid, true);
-			    	vssComps.Dispose();
-					rootDrives.Clear();
 				}catch(Exception e){
+				}finally{
+			    	vssComps.Dispose();
+					vssComps = null;
+					rootDrives.Clear();
 				}
 			}
 		}
@@ -274,6 +282,9 @@ namespace VSS
 			} catch (Exception e) {
 				okToCopy = false;
 				return false;
+			} finally {
+				if (serviceController != null)
+					serviceController.Dispose ();
 			}
 		}
 
@@ -283,8 +294,9 @@ namespace VSS
 		/// </summary>
 		public FileStream getFileStream(string filePath)
 		{	
-			// If we don't have to force VSS and can open a normal stream go for that.
-			if ((shouldForceVSS (filePath) == false && CanOpenFileNormaly (filePath)) || !okToCopy) {
+			// If we don't have to force VSS and can open a normal stream go for that, as when no
+			// snapshotted root covers the file.
+			if ((shouldForceVSS (filePath) == false && CanOpenFileNormaly (filePath)) || !okToCopy || getVirtualFilePath (filePath) == "") {
 				FileStream normalFileStream = new FileStream (filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 				return normalFileStream;
 			}
@@ -329,8 +341,8 @@ namespace VSS
 			string path;
 			try {
 				foreach (var root in rootDrives) {
-					if (filePath.StartsWith (root.volume)) {
-						// Prefix matching is an ordinary case-sensitive StartsWith. Example: with
+					if (filePath.StartsWith (root.volume, StringComparison.OrdinalIgnoreCase)) {
+						// Prefix matching ignores case, as Windows paths do. Example: with
 						// volume "C:\" and vssVolumePath
 						// "\\?\GLOBALROOT\Device\HarddiskVolumeShadowCopy20", "C:\Windows\a.log"
 						// becomes "...ShadowCopy20\Windows\a.log". Trimming the volume keeps the

@@ -21,7 +21,8 @@ namespace EvveLio.GridRecovery
             {
                 if (_instance == null)
                 {
-                    _instance = new Recovery();
+                    // Only the first of threads that race here sets it, so all get the same instance.
+                    System.Threading.Interlocked.CompareExchange(ref _instance, new Recovery(), null);
                 }
 
                 return _instance;
@@ -51,10 +52,10 @@ namespace EvveLio.GridRecovery
             }
 
             // Buckets users by their last two digits, 0 to 99; with 30 percent, user 1234 falls in
-            // bucket 34 and is refused. Bucket equal to the percent passes, so 30 lets 31 buckets
-            // in.
+            // bucket 34 and is refused. Buckets below the percent pass, so 30 lets 30 buckets in
+            // and 0 lets none.
             var l = (userId % 100);
-            return l <= _config.allowed_traffic_percent;
+            return l < _config.allowed_traffic_percent;
         }
 
         public void refreshConfig()
