@@ -355,7 +355,6 @@ namespace EvveLio
             // leaves _rootResourceId empty, so a later read of rootResourceId tries again.
             if (!string.IsNullOrEmpty(accessToken) && string.IsNullOrEmpty(_rootResourceId))
             {
-                string deviceId = this.deviceId;
                 try
                 {
                     RootResourcesRequest r = new RootResourcesRequest();
@@ -499,14 +498,14 @@ namespace EvveLio
             // checksum "ab12" and sigHash "cd34" give "ab12.cd34".
             keysToExist.Add(checksum + "." + sigHash);
             FileDatacheckRequest dataCheck = new FileDatacheckRequest(keysToExist);
-            Response<FileDatacheckResponse> folderResponse = dataCheck.execute(accessToken, tokenSecret, userId);
+            Response<FileDatacheckResponse> dataCheckResponse = dataCheck.execute(accessToken, tokenSecret, userId);
             // Only one key was checked, so the single result is at index 0.
-            GoogleSignedUpload signedUpload = folderResponse.result.check_results[0].signed;
+            GoogleSignedUpload signedUpload = dataCheckResponse.result.check_results[0].signed;
             // "unknown" is sent as the bucket when the server already holds the data and nothing
             // was uploaded.
             string bucket = "unknown";
 
-            if (folderResponse.result.check_results[0].found == false)
+            if (dataCheckResponse.result.check_results[0].found == false)
             {
                 // FileShare.ReadWrite lets the file be read while other processes still have it
                 // open for writing.
@@ -522,8 +521,7 @@ namespace EvveLio
             // checksum and sigHash describe the data.
             fileList.Add(new FileStoreVersionRequestItem("a1", resourceId, false, null, null, null, null, size, checksum, sigHash, null,bucket));
             FileStoreVersionRequest fstr = new FileStoreVersionRequest(fileList, _dataset);
-            FileStoreVersionResponseItem output = fstr.execute(accessToken, tokenSecret, userId).result.files[0];
-            return output;
+            return fstr.execute(accessToken, tokenSecret, userId).result.files[0];
         }
         
         /// <summary>
@@ -548,12 +546,12 @@ namespace EvveLio
             List<string> keysToExist = new List<string>();
             keysToExist.Add(checksum + "." + sigHash);
             FileDatacheckRequest dataCheck = new FileDatacheckRequest(keysToExist);
-            Response<FileDatacheckResponse> folderResponse = dataCheck.execute(accessToken, tokenSecret, userId);
-            GoogleSignedUpload signedUpload = folderResponse.result.check_results[0].signed;
+            Response<FileDatacheckResponse> dataCheckResponse = dataCheck.execute(accessToken, tokenSecret, userId);
+            GoogleSignedUpload signedUpload = dataCheckResponse.result.check_results[0].signed;
 
             // Data is uploaded and registered only when the server reports the key as not found.
             // Otherwise the new resource just links to the existing data.
-            if (folderResponse.result.check_results[0].found == false)
+            if (dataCheckResponse.result.check_results[0].found == false)
             {
                 using (Stream input = File.OpenRead(filePath))
                 {
@@ -584,8 +582,8 @@ namespace EvveLio
                 List<FileStoreVersionRequestItem> fileVersionList = new List<FileStoreVersionRequestItem>();
                 fileVersionList.Add(new FileStoreVersionRequestItem("a1", reqResp.resource_id, false, null, null, null, null, size, checksum, sigHash,null,"unknown"));
                 FileStoreVersionRequest vReq = new FileStoreVersionRequest(fileVersionList, _dataset);
-                FileStoreVersionResponse vReq2 = vReq.execute(accessToken, tokenSecret, userId).result;
-                if (vReq2.files[0].error.code == 200)
+                FileStoreVersionResponse vResp = vReq.execute(accessToken, tokenSecret, userId).result;
+                if (vResp.files[0].error.code == 200)
                 {
                     reqResp.error.code = 200;
                     reqResp.error.message = "";
@@ -675,9 +673,8 @@ namespace EvveLio
             // the delta applies to, while checksum, sigHash and fileSize describe the result after
             // patching.
             FileStoreVersionRequestItem vr = new FileStoreVersionRequestItem("a0",resourceId,true,generateDeltaResult.deltaHash,generateDeltaResult.deltaSighash,storedChecksum,oldSigHash,fileSize,checksum,sigHash,"",bucket);
-            FileStoreVersionRequest indexFile = new FileStoreVersionRequest(new List<FileStoreVersionRequestItem>() { vr }, dataset);
-            FileStoreVersionResponseItem result= indexFile.execute(accessToken, tokenSecret, userId).result.files[0];
-            return result;
+            FileStoreVersionRequest versionRequest = new FileStoreVersionRequest(new List<FileStoreVersionRequestItem>() { vr }, dataset);
+            return versionRequest.execute(accessToken, tokenSecret, userId).result.files[0];
         }
 
         #region Resumable Upload methods
@@ -752,7 +749,6 @@ namespace EvveLio
 
         public List<Device> getUserDevices()
         {
-            new ListAccountDevicesRequest();
             return new ListAccountDevicesRequest().execute(accessToken, tokenSecret, userId).result.devices;
         }
 
@@ -1046,9 +1042,9 @@ namespace EvveLio
             return renameFolders(new List<FolderRenameRequestItem>() { new FolderRenameRequestItem(resourceId, newName) }).folders[0];
         }
 
-        public FileRenameResponse renameFiles(List<FileRenameRequestItem> folders)
+        public FileRenameResponse renameFiles(List<FileRenameRequestItem> files)
         {
-            FileRenameRequest frr = new FileRenameRequest(folders,dataset);
+            FileRenameRequest frr = new FileRenameRequest(files,dataset);
             return frr.execute(accessToken, tokenSecret, userId).result;
         }
         /// <summary>
