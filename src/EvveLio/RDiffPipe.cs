@@ -27,13 +27,13 @@ namespace EvveLio
         /// The response stream is disposed when signing ends; redirectInputToFile also keeps a copy
         /// of the downloaded bytes.
         /// </summary>
-        public static GenerateSigResult downloadFileWithSignature(string url, bool fileChcksum, bool sigChecksum, string sigOutToFile = "", string redirectInputToFile = "")
+        public static GenerateSigResult downloadFileWithSignature(string url, bool fileChecksum, bool sigChecksum, string sigOutToFile = "", string redirectInputToFile = "")
         {
-            var req = (HttpWebRequest)RequestFactory.create(url);
+            var req = RequestFactory.create(url);
 
-            using (var resp = (HttpWebResponse)req.GetResponse())
+            using (var resp = req.GetResponse())
             {
-                return generateSignature(resp.GetResponseStream(), fileChcksum, sigChecksum, sigOutToFile, true, redirectInputToFile);
+                return generateSignature(resp.GetResponseStream(), fileChecksum, sigChecksum, sigOutToFile, true, redirectInputToFile);
             }
         }
 

@@ -46,10 +46,10 @@ namespace SharedStack
             {
                 // The requested full name looks like "System.Data.SQLite, Version=...,
                 // Culture=..."; only the simple name before the first comma is matched.
-                string[] tmp = args.Name.Split(',');
-                if (tmp.Length > 0 && _dlls.ContainsKey(tmp[0]))
+                string[] nameParts = args.Name.Split(',');
+                if (nameParts.Length > 0 && _dlls.ContainsKey(nameParts[0]))
                 {
-                    return Assembly.LoadFile(_dlls[tmp[0]].getPath(basePath));
+                    return Assembly.LoadFile(_dlls[nameParts[0]].getPath(basePath));
                 }
 
             }

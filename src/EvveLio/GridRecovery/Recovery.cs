@@ -54,8 +54,8 @@ namespace EvveLio.GridRecovery
             // Buckets users by their last two digits, 0 to 99; with 30 percent, user 1234 falls in
             // bucket 34 and is refused. Buckets below the percent pass, so 30 lets 30 buckets in
             // and 0 lets none.
-            var l = (userId % 100);
-            return l < _config.allowed_traffic_percent;
+            var bucket = userId % 100;
+            return bucket < _config.allowed_traffic_percent;
         }
 
         public void refreshConfig()
@@ -71,8 +71,8 @@ namespace EvveLio.GridRecovery
                 // fetch again.
                 if (_config != null && !_config.HasExpired) return;
 
-                var webClient = (HttpWebRequest)WebRequest.Create(CONFIG_URL);
-                using (var resp = webClient.GetResponse())
+                var request = WebRequest.Create(CONFIG_URL);
+                using (var resp = request.GetResponse())
                 using (var stream = resp.GetResponseStream())
                 using (var reader = new StreamReader(stream))
                 {

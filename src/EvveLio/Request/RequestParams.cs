@@ -37,7 +37,7 @@ namespace EvveLio.Request
             {
                 try
                 {
-                    var req = (HttpWebRequest)RequestFactory.create(url);
+                    var req = RequestFactory.create(url);
                     req.Method = "POST";
                     req.ContentType = "application/json";
                     req.Headers["X-App-Key"] = RequestConfig.AppKey;
