@@ -174,7 +174,7 @@ namespace VSS
                     if (okToCopy)
                     {
                         string virtFilePath = getVirtualFilePath(filePath);
-                        return Alphaleonis.Win32.Filesystem.File.Open(virtFilePath, Alphaleonis.Win32.Filesystem.FileMode.Open, Alphaleonis.Win32.Filesystem.FileAccess.Read, Alphaleonis.Win32.Filesystem.FileShare.ReadWrite);
+                        return Alphaleonis.Win32.Filesystem.File.Open(virtFilePath, FileMode.Open, System.IO.FileAccess.Read, FileShare.ReadWrite);
                     }
                 }
             }
@@ -228,8 +228,7 @@ namespace VSS
                         // example volume "C:\" has length 2, so "C:\a\b.txt" becomes the device
                         // path plus "\a\b.txt".
                         int length = holder.volume.TrimEnd(new char[] { '\\' }).Length;
-                        string path = holder.vssVolumePath + filePath.Substring(length, filePath.Length - length);
-                        return path;
+                        return holder.vssVolumePath + filePath.Substring(length, filePath.Length - length);
                     }
                 }
             }

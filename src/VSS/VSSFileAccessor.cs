@@ -297,8 +297,7 @@ namespace VSS
 			// If we don't have to force VSS and can open a normal stream go for that, as when no
 			// snapshotted root covers the file.
 			if ((shouldForceVSS (filePath) == false && CanOpenFileNormaly (filePath)) || !okToCopy || getVirtualFilePath (filePath) == "") {
-				FileStream normalFileStream = new FileStream (filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-				return normalFileStream;
+				return new FileStream (filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 			}
 
 			string virtualFilePath = getVirtualFilePath (filePath);
