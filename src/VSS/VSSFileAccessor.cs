@@ -43,20 +43,14 @@ namespace VSS
 		/// </summary>
 		public static Stream getFileStream(string filePath)
 		{
-			if(_myVSS == null)
-				Interlocked.CompareExchange (ref _myVSS, new MyVSS (), null);
-
-			return _myVSS.getFileStream(filePath);
+			return vss.getFileStream(filePath);
 		}
 
 		Stream IFileAccessor.getFileStream(string filePath) { return getFileStream(filePath); }
 
 		public static string getFilePath(string filePath)
 		{
-			if(_myVSS == null)
-				Interlocked.CompareExchange (ref _myVSS, new MyVSS (), null);
-
-			return _myVSS.getFilePath (filePath);
+			return vss.getFilePath (filePath);
 		}
 
 		/// <summary>
@@ -294,13 +288,13 @@ namespace VSS
 		/// </summary>
 		public FileStream getFileStream(string filePath)
 		{	
+			string virtualFilePath = getVirtualFilePath (filePath);
 			// If we don't have to force VSS and can open a normal stream go for that, as when no
 			// snapshotted root covers the file.
-			if ((shouldForceVSS (filePath) == false && CanOpenFileNormaly (filePath)) || !okToCopy || getVirtualFilePath (filePath) == "") {
+			if ((shouldForceVSS (filePath) == false && CanOpenFileNormaly (filePath)) || !okToCopy || virtualFilePath == "") {
 				return new FileStream (filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 			}
 
-			string virtualFilePath = getVirtualFilePath (filePath);
 			return Alphaleonis.Win32.Filesystem.File.Open(virtualFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
 		}
